@@ -220,7 +220,7 @@ namespace AEWebReports
                     reportColumnHeader += "</TotalViolations>";
                     reportFooter = Constants.aeMVMReportFooter;
                 }
-                AEReporting.Server.AEReportingDatabaseHandler databaseInterface = new AEReporting.Server.AEReportingDatabaseHandler(ConfigurationManager.ConnectionStrings["connectionstring"].ConnectionString);
+                AEReportingDatabaseHandler databaseInterface = new AEReportingDatabaseHandler(ConfigurationManager.ConnectionStrings["connectionstring"].ConnectionString);
                 List<string> serverNames = databaseInterface.GetServerName();
                 string serverNameStr = "";
                 int count = 0;
