@@ -336,10 +336,10 @@ namespace AEWebReports
                 DateTime date = startDate.AddDays(i);
                 if (!dailyViolations.ContainsKey(date.Date))
                 {
-                    // The day that matches endDate is keyed by endDate itself, time of day
-                    // included, rather than by the loop value.
+                    // The day that matches endDate is keyed by its date, as the query's count
+                    // for that day is.
                     if (date.Date.Equals(endDate.Date))
-                        dailyViolations.Add(endDate, 0);
+                        dailyViolations.Add(endDate.Date, 0);
                     else
                         dailyViolations.Add(date, 0);
                 }
