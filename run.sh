@@ -60,8 +60,8 @@ case "${1:-}" in
         build
         dotnet build tests/AEWebReports.Tests.csproj -nologo -v q
         rm -f "$RUN/test.db"
-        start "$RUN/test.db"
         trap stop EXIT
+        start "$RUN/test.db"
         mono tests/bin/xunit.console.exe tests/bin/AEWebReports.Tests.dll -noshadow
         ;;
     stop)
