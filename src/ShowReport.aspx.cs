@@ -24,7 +24,8 @@ namespace AEWebReports
             Title = parameters.Name;
 
             ReportType reportType = (ReportType)int.Parse(Request.QueryString["RT"]);
-            string tableName = reportType.ToString().Substring(0, 1).ToLowerInvariant() + reportType.ToString().Substring(1);
+            // The table is named after the report type with a lower-case first letter, e.g. activityReport.
+            string tableName = char.ToLowerInvariant(reportType.ToString()[0]) + reportType.ToString().Substring(1);
             AEReportingDatabaseHandler dbhandler = new AEReportingDatabaseHandler(ConfigurationManager.ConnectionStrings["connectionstring"].ConnectionString);
             DataSet reportDataSet = new DataSet("Report");
             DataTable table = reportDataSet.Tables.Add(tableName);
@@ -33,18 +34,14 @@ namespace AEWebReports
             switch (reportType)
             {
                 case ReportType.ActivityReport:
+                    AddColumns(table, "TimeStamp", "ComputerName", "User", "EventID", "Description");
+                    foreach (LogRecord log in dbhandler.GetHistoryRptData(true, from, to))
+                        table.Rows.Add(log.TimeStamp, log.ComputerName, log.UserName, log.EventType, log.FilePath);
+                    break;
                 case ReportType.TempExecutionMode:
-                    if (reportType == ReportType.ActivityReport)
-                        AddColumns(table, "TimeStamp", "ComputerName", "User", "EventID", "Description");
-                    else
-                        AddColumns(table, "TimeStamp", "FilePath", "FileName", "Hash", "ComputerName");
-                    foreach (LogRecord log in dbhandler.GetHistoryRptData(reportType == ReportType.ActivityReport, from, to))
-                    {
-                        if (reportType == ReportType.ActivityReport)
-                            table.Rows.Add(log.TimeStamp, log.ComputerName, log.UserName, log.EventType, log.FilePath);
-                        else
-                            table.Rows.Add(log.TimeStamp, log.FilePath, dbhandler.GetFileName(log.FilePath), log.FileHash, log.ComputerName);
-                    }
+                    AddColumns(table, "TimeStamp", "FilePath", "FileName", "Hash", "ComputerName");
+                    foreach (LogRecord log in dbhandler.GetHistoryRptData(false, from, to))
+                        table.Rows.Add(log.TimeStamp, log.FilePath, dbhandler.GetFileName(log.FilePath), log.FileHash, log.ComputerName);
                     break;
                 case ReportType.MostVoilatedPrograms:
                     AddColumns(table, "ProgramName", "ViolationCount", "LastViolation");

@@ -222,8 +222,12 @@ def result_set(names, rows):
     return bytes(out)
 
 
-def done(token, status, count=0):
-    return struct.pack('<BHHQ', token, status, 0xc1, count)
+# DONE's CurCmd: SqlClient takes the count of a DONE for rows affected unless it is a SELECT's.
+COMMANDS = {'INSERT': 0xc3, 'DELETE': 0xc4, 'UPDATE': 0xc5}
+
+
+def done(token, status, count=0, command=0xc1):
+    return struct.pack('<BHHQ', token, status, command, count)
 
 
 def error(number, message):
@@ -390,7 +394,8 @@ class Session(socketserver.BaseRequestHandler):
                     out += result_set([d[0] for d in cursor.description], rows)
                     out += done(step, 0x11, len(rows))
                 else:
-                    out += done(step, 0x11, max(cursor.rowcount, 0))
+                    command = COMMANDS.get(statement.split(None, 1)[0].upper(), 0)
+                    out += done(step, 0x11, max(cursor.rowcount, 0), command)
         except (sqlite3.Error, ValueError, IndexError) as e:
             out += error(50000, str(e)) + done(step, 0x03)
         if rpc:

@@ -9,8 +9,6 @@ namespace AEWebReports.Tests
     /// </summary>
     public class DashboardTests
     {
-        private const string NoData = "There is no data available for selected date range.";
-
         public DashboardTests()
         {
             Site.Clear();
@@ -65,7 +63,7 @@ namespace AEWebReports.Tests
         public void ContentPagesShowTheNoticeWithoutRows()
         {
             foreach (string page in new[] { "ViolationsCounter", "TopViolatedMachines", "TopBlockedPrograms", "RecentViolations", "DailyViolations" })
-                Assert.Contains(NoData, Site.Get("AjaxPages/" + page + ".aspx"));
+                Assert.Contains(Site.NoData, Site.Get("AjaxPages/" + page + ".aspx"));
         }
 
         [Fact]

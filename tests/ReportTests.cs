@@ -11,8 +11,6 @@ namespace AEWebReports.Tests
     /// </summary>
     public class ReportTests
     {
-        private const string NoData = "There is no data available for selected date range.";
-
         public ReportTests()
         {
             Site.Clear();
@@ -57,7 +55,7 @@ namespace AEWebReports.Tests
                 Assert.DoesNotContain("ReportControl_lblServer\"", page);
             else
                 Assert.Contains("ReportControl_lblServer\">" + serverOrTotal + "</span>", page);
-            Assert.DoesNotContain(NoData, page);
+            Assert.DoesNotContain(Site.NoData, page);
         }
 
         [Fact]
@@ -75,7 +73,7 @@ namespace AEWebReports.Tests
         public void AReportWithoutRowsShowsTheNotice()
         {
             string page = Site.Get("ShowReport.aspx?RT=3");
-            Assert.Contains("<td align=\"left\">" + NoData + "</td>", page);
+            Assert.Contains("<td align=\"left\">" + Site.NoData + "</td>", page);
             Assert.DoesNotContain("Machine name", page);
         }
 

@@ -16,6 +16,7 @@ namespace AEWebReports.Tests
     {
         public const string ConnectionString = "Data Source=127.0.0.1,14330;Initial Catalog=AEReporting;User ID=aereports;Password=aereports;Encrypt=False";
         public const string Url = "http://127.0.0.1:8080/";
+        public const string NoData = "There is no data available for selected date range.";
 
         public static AEReportingDatabaseHandler Handler = new AEReportingDatabaseHandler(ConnectionString);
 
