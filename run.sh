@@ -43,7 +43,7 @@ start() {  # database file
         > "$RUN/fastcgi.log" 2>&1 &
     echo $! > "$RUN/fastcgi.pid"
     sed -e "s|@RUN@|$RUN|g" -e "s|@SRC@|$ROOT/src|g" nginx.conf > "$RUN/nginx.conf"
-    nginx -p "$RUN/nginx" -c "$RUN/nginx.conf" &
+    nginx -p "$RUN/nginx" -c "$RUN/nginx.conf" > "$RUN/nginx.log" 2>&1 &
     wait_for 127.0.0.1 8080
     wait_for 127.0.0.1 9000
     # The first request compiles the site's markup; it is made here, so that nothing waits on it.
