@@ -378,8 +378,8 @@ namespace AEWebReports
         }
 
         /// <summary>
-        /// Lists files whose EntryAddedTime falls in the range. Any failure is swallowed, and the
-        /// rows read before it are still returned.
+        /// Lists files whose EntryAddedTime falls in the range. Null text columns become "". An
+        /// exception is traced, and the rows read before it are still returned.
         /// </summary>
         public List<FileInformation> GetCCLFileHistory(DateTime startDate, DateTime endDate)
         {
@@ -414,13 +414,13 @@ namespace AEWebReports
                             {
                                 FileInformation fileInfo = new FileInformation();
 
-                                // These direct casts throw on a NULL column, for example when a
-                                // file has no matching user row. That ends the read loop early.
+                                // A NULL text column, for example when a file has no matching
+                                // user row, becomes "".
                                 fileInfo.EntryAddedTime = (DateTime)dr["TimeStamp"];
-                                fileInfo.FileName = (string)dr["FileName"];
-                                fileInfo.Signature = (string)dr["Hash"];
-                                fileInfo.ComputerName = (string)dr["ComputerName"];
-                                fileInfo.UserName = (string)dr["UserName"];
+                                fileInfo.FileName = dr["FileName"] != DBNull.Value ? (string)dr["FileName"] : string.Empty;
+                                fileInfo.Signature = dr["Hash"] != DBNull.Value ? (string)dr["Hash"] : string.Empty;
+                                fileInfo.ComputerName = dr["ComputerName"] != DBNull.Value ? (string)dr["ComputerName"] : string.Empty;
+                                fileInfo.UserName = dr["UserName"] != DBNull.Value ? (string)dr["UserName"] : string.Empty;
 
                                 fileInformations.Add(fileInfo);
                             }
@@ -428,15 +428,16 @@ namespace AEWebReports
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Trace.Write("In ReportingDatabaseHandler::GetCCLFileHistory(): Got Exception : " + ex);
             }
             return fileInformations;
         }
 
         /// <summary>
-        /// The inner join leaves out publishers that have no user row. An exception is traced, and
-        /// the partial list is returned.
+        /// The inner join leaves out publishers that have no user row. Null text columns become "".
+        /// An exception is traced, and the partial list is returned.
         /// </summary>
         public List<PublisherInformation> GetCCLPublisherHistory(DateTime startDate, DateTime endDate)
         {
@@ -462,10 +463,10 @@ namespace AEWebReports
                             {
                                 PublisherInformation pubInfo = new PublisherInformation();
                                 pubInfo.DateDiscovered = (DateTime)dr["TimeStamp"];
-                                pubInfo.Name = (string)dr["Name"];
-                                pubInfo.SerialNumber = (string)dr["SerialNumber"];
-                                pubInfo.ComputerName = (string)dr["ComputerName"];
-                                pubInfo.UserName = (string)dr["UserName"];
+                                pubInfo.Name = dr["Name"] != DBNull.Value ? (string)dr["Name"] : string.Empty;
+                                pubInfo.SerialNumber = dr["SerialNumber"] != DBNull.Value ? (string)dr["SerialNumber"] : string.Empty;
+                                pubInfo.ComputerName = dr["ComputerName"] != DBNull.Value ? (string)dr["ComputerName"] : string.Empty;
+                                pubInfo.UserName = dr["UserName"] != DBNull.Value ? (string)dr["UserName"] : string.Empty;
 
                                 pubInformations.Add(pubInfo);
                             }
@@ -567,10 +568,12 @@ namespace AEWebReports
                         {
                             while (dr.Read())
                             {
+                                // A NULL file name (an event without a data row) is skipped, as in
+                                // GetTop5BlockedPrograms.
+                                if (dr["FileName"] == DBNull.Value)
+                                    continue;
                                 MVPRecordInformation mvpRecordInfo = new MVPRecordInformation();
 
-                                // A NULL file name makes this cast throw before the grouping step
-                                // runs, so the returned dictionary is then empty.
                                 mvpRecordInfo.FileName = (string)dr["FileName"];
                                 mvpRecordInfo.LastViolation = (DateTime)dr["TimeStamp"];
                                 mvpRecordInfo.ViolationsCount = 0;
@@ -759,12 +762,12 @@ namespace AEWebReports
                                 mvmInfo.LastViolation = dr["TimeStamp"] != DBNull.Value ? dr.GetDateTime(3) : DateTime.Now;
 
                                 // Workstations that share a name are merged into one entry. Their
-                                // counts are summed, and the time from the row read later (rows
-                                // come in count order) replaces the earlier one.
+                                // counts are summed, and the later of their times is kept.
                                 if (lstMvmInfo.ContainsKey(mvmInfo.MachineName))
                                 {
                                     lstMvmInfo[mvmInfo.MachineName].ViolationsCount += mvmInfo.ViolationsCount;
-                                    lstMvmInfo[mvmInfo.MachineName].LastViolation = mvmInfo.LastViolation;
+                                    if (mvmInfo.LastViolation > lstMvmInfo[mvmInfo.MachineName].LastViolation)
+                                        lstMvmInfo[mvmInfo.MachineName].LastViolation = mvmInfo.LastViolation;
                                 }
                                 else
                                 {

@@ -280,22 +280,27 @@ namespace AEWebReports
             catch (ArgumentException ex)
             {
                 Trace.Write("CreateFileReportXml got an exception " + ex.Message);
+                throw;
             }
             catch (InvalidOperationException ex)
             {
                 Trace.Write("CreateFileReportXml got an exception " + ex.Message);
+                throw;
             }
             catch (IOException ex)
             {
                 Trace.Write("CreateFileReportXml got an exception " + ex.Message);
+                throw;
             }
             catch (UnauthorizedAccessException ex)
             {
                 Trace.Write("CreateFileReportXml got an exception " + ex.Message);
+                throw;
             }
             catch (SecurityException ex)
             {
                 Trace.Write("CreateFileReportXml got an exception " + ex.Message);
+                throw;
             }
             finally
             {
@@ -414,7 +419,12 @@ namespace AEWebReports
                 // This will parse the apropiate .xml to .html data, based by the baded .xslt on the request
 
             }
-            catch (Exception){ }
+            catch (Exception)
+            {
+                // A blank or partial page must not be handed out as the report.
+                htmlReport.Dispose();
+                throw;
+            }
             return htmlReport;
         }
 
@@ -616,7 +626,7 @@ namespace AEWebReports
             catch (Exception ex)
             {
                 Trace.Write("AntiExecutableLoadin::GetReportAsText: ERROR: Unhandled Exception. " + ex.Message);
-                return "";
+                throw;
             }
 
             return stringReport;

@@ -101,16 +101,15 @@ namespace AEWebReports
                                 // Each row part is read after its first ':' as single-digit widget
                                 // ids, e.g. "r0:01" puts widgets 0 and 1 into row 0.
                                 char[] arrPositionIDs = arr[i].Substring(arr[i].IndexOf(':') + 1).ToCharArray();
+                                int slot = 0;
                                 foreach (char ch in arrPositionIDs)
                                 {
-                                    // A non-digit character throws here; the id doubles as the
-                                    // slot index, so it must be 0-5.
+                                    // A non-digit character throws here; a row has six slots.
                                     int PosWidgetID = Convert.ToInt32(ch.ToString());
                                     EWidget PosWidget = (EWidget)PosWidgetID;
-                                    // Each widget goes into the slot matching its own id, so the
-                                    // order of digits in the cookie does not change where it
-                                    // lands.
-                                    allPlaceHolders[PosWidgetID, i].Controls.Add(GetWidget(PosWidget));
+                                    // Widgets fill the row's slots in the order of their digits in
+                                    // the cookie.
+                                    allPlaceHolders[slot++, i].Controls.Add(GetWidget(PosWidget));
                                 }
                             }
                         }

@@ -84,13 +84,16 @@ namespace AEWebReports
         private bool DatabindGridView(DataSet ds, string tableName)
         { 
             //Not to recreate the columns on PostBack when data population to GridView varies depending on the events raised .
-            if (!IsPostBack)
+            // The empty-range notice left only its own column, so the report's are built again.
+            if (!IsPostBack || ViewState["NoData"] != null)
             {
+                GridViewWithPager.Columns.Clear();
+                ViewState.Remove("NoData");
                 //for file header report
                 if (tableName.Equals("addToCCLFiles"))
                 {
-                    // Columns are added in code only on first load and are kept across postbacks,
-                    // so adding them again would duplicate every column.
+                    // Columns are added in code on first load or after the empty-range notice, and
+                    // are kept across postbacks, so adding them again would duplicate every column.
                     BoundField field1 = new BoundField();
                     field1.DataField = "TimeStamp";
                     field1.HeaderText = "Time Stamp";
@@ -360,9 +363,10 @@ namespace AEWebReports
                 //if there is no data for selected time range
                 if (ds.Tables[tableName].Rows != null && ds.Tables[tableName].Rows.Count == 0)
                 {
-                    // The report columns are dropped so only the notice column is shown; they are
-                    // not restored on later postbacks of this control.
+                    // The report columns are dropped so only the notice column is shown; the next
+                    // postback of this control builds them again.
                     GridViewWithPager.Columns.Clear();
+                    ViewState["NoData"] = true;
 
                     // A one-row, one-column table carries the empty-range notice so the grid still
                     // renders something.

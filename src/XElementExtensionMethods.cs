@@ -27,7 +27,7 @@ namespace AEWebReports
                 string[] nodechain = name.Split('/');
                 if (nodechain.Length > 1)
                 {
-                    return ElementValue<T>(Element.Element(nodechain[0]), name.Replace(nodechain[0] + "/", ""));
+                    return ElementValue<T>(Element.Element(nodechain[0]), name.Substring(nodechain[0].Length + 1));
                 }
 
                 XElement result = Element.Element(name);

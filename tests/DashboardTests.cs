@@ -36,16 +36,22 @@ namespace AEWebReports.Tests
             Assert.Contains("&amp;RT=3&amp;HP=1&amp;WN=2\"", page);
         }
 
-        [Fact]
-        public void HomePageLaysOutTheWidgetsOfTheLayoutCookie()
+        private static string Slot(string page, int row, int slot)
         {
-            string page = Site.Get("HomePage.aspx", Site.Cookie("AEWODR", "r0:01&r1:&r2:5"));
-            Assert.Contains("alt=\"AntiExecutable\"", page);
-            Assert.Contains("<span class=\"widget-title\">Violations Counter</span>", page);
-            Assert.Contains("<span class=\"widget-title\">Daily Violations</span>", page);
+            int start = page.IndexOf("data-row=\"" + row + "\" data-slot=\"" + slot + "\">");
+            return page.Substring(start, page.IndexOf("</td>", start) - start);
+        }
+
+        [Fact]
+        public void HomePageLaysOutTheWidgetsOfTheLayoutCookieInItsOrder()
+        {
+            string page = Site.Get("HomePage.aspx", Site.Cookie("AEWODR", "r0:10&r1:5&r2:"));
+            Assert.Contains("<span class=\"widget-title\">Violations Counter</span>", Slot(page, 0, 0));
+            Assert.Contains("alt=\"AntiExecutable\"", Slot(page, 0, 1));
+            Assert.Contains("<span class=\"widget-title\">Daily Violations</span>", Slot(page, 1, 0));
             Assert.DoesNotContain("Top Violated Machines</span>", page);
             Assert.DoesNotContain("Recent Violations</span>", page);
-            Assert.Contains("data-row=\"2\" data-slot=\"5\"><div class=\"widget\">", page);
+            Assert.DoesNotContain("class=\"widget\"", Slot(page, 1, 5));
         }
 
         [Fact]

@@ -84,11 +84,12 @@ namespace AEWebReports.Tests
             Site.Execute("INSERT INTO tbl_AEE_File (FileId, OriginalName, Hash, EntryAddedTime, UserId) VALUES (@p0, @p1, @p2, @p3, @p4)", 1, "tool.exe", "H1", Site.DaysAgo(1), 1);
             Site.Execute("INSERT INTO tbl_AEE_File (FileId, OriginalName, Hash, EntryAddedTime, UserId) VALUES (@p0, @p1, @p2, @p3, @p4)", 2, "lib.dll", "H2", Site.DaysAgo(2), 2);
             Site.Execute("INSERT INTO tbl_AEE_File (FileId, OriginalName, Hash, EntryAddedTime, UserId) VALUES (@p0, @p1, @p2, @p3, @p4)", 3, "old.exe", "H3", Site.DaysAgo(40), 2);
+            Site.Execute("INSERT INTO tbl_AEE_File (FileId, OriginalName, Hash, EntryAddedTime, UserId) VALUES (@p0, @p1, @p2, @p3, @p4)", 4, "nouser.exe", null, Site.DaysAgo(3), 99);
             var files = handler.GetCCLFileHistory(from, DateTime.Now).OrderBy(f => f.FileName).ToList();
-            Assert.Equal(new[] { "lib.dll", "tool.exe" }, files.Select(f => f.FileName));
-            Assert.Equal(new[] { "H2", "H1" }, files.Select(f => f.Signature));
-            Assert.Equal(new[] { "user2", "user1" }, files.Select(f => f.UserName));
-            Assert.Equal(new[] { "PC-B", "PC-A" }, files.Select(f => f.ComputerName));
+            Assert.Equal(new[] { "lib.dll", "nouser.exe", "tool.exe" }, files.Select(f => f.FileName));
+            Assert.Equal(new[] { "H2", "", "H1" }, files.Select(f => f.Signature));
+            Assert.Equal(new[] { "user2", "", "user1" }, files.Select(f => f.UserName));
+            Assert.Equal(new[] { "PC-B", "", "PC-A" }, files.Select(f => f.ComputerName));
         }
 
         [Fact]
@@ -99,10 +100,12 @@ namespace AEWebReports.Tests
             Site.Execute(insert, 2, "Pub Two", "SN2", Site.DaysAgo(2), 2);
             Site.Execute(insert, 3, "No User", "SN3", Site.DaysAgo(2), 99);
             Site.Execute(insert, 4, "Pub Old", "SN4", Site.DaysAgo(40), 1);
+            Site.Execute("INSERT INTO tbl_AEE_User (UserId, UserName, ComputerName) VALUES (@p0, @p1, @p2)", 5, "user5", null);
+            Site.Execute(insert, 5, "Pub Three", null, Site.DaysAgo(3), 5);
             var publishers = handler.GetCCLPublisherHistory(from, DateTime.Now).OrderBy(p => p.Name).ToList();
-            Assert.Equal(new[] { "Pub One", "Pub Two" }, publishers.Select(p => p.Name));
-            Assert.Equal(new[] { "SN1", "SN2" }, publishers.Select(p => p.SerialNumber));
-            Assert.Equal(new[] { "PC-A", "PC-B" }, publishers.Select(p => p.ComputerName));
+            Assert.Equal(new[] { "Pub One", "Pub Three", "Pub Two" }, publishers.Select(p => p.Name));
+            Assert.Equal(new[] { "SN1", "", "SN2" }, publishers.Select(p => p.SerialNumber));
+            Assert.Equal(new[] { "PC-A", "", "PC-B" }, publishers.Select(p => p.ComputerName));
         }
 
         [Fact]
@@ -128,6 +131,7 @@ namespace AEWebReports.Tests
             Site.Event(2, 11, 2, newest, @"(C:\Tools\app.exe)");
             Site.Event(3, 11, 2, Site.DaysAgo(2), @"(C:\x\run.bat)");
             Site.Event(4, 11, 2, Site.DaysAgo(40), @"(C:\x\run.bat)");
+            Site.Execute("INSERT INTO tbl_AEE_Event (EventId, EventType, WorkstationId, UserId, TimeStamp) VALUES (@p0, @p1, @p2, @p2, @p3)", 5, 11, 1, Site.DaysAgo(1));
             var programs = handler.GetMostVoilatedPrograms(from, DateTime.Now);
             Assert.Equal(new[] { "app.exe", "run.bat" }, programs.Keys.OrderBy(k => k));
             Assert.Equal(2, programs["app.exe"].ViolationsCount);

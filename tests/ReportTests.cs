@@ -69,12 +69,32 @@ namespace AEWebReports.Tests
             Assert.Contains("ReportControl_lblServer\">4</span>", page);
         }
 
-        [Fact]
-        public void AReportWithoutRowsShowsTheNotice()
+        /// <summary>The form of a postback of the page, raising the event of target.</summary>
+        private static string PostBack(string page, string target = "", string argument = "")
         {
-            string page = Site.Get("ShowReport.aspx?RT=3");
+            string form = "__EVENTTARGET=" + Uri.EscapeDataString(target) + "&__EVENTARGUMENT=" + Uri.EscapeDataString(argument);
+            foreach (string field in new[] { "__VIEWSTATE", "__EVENTVALIDATION" })
+            {
+                Match value = Regex.Match(page, "id=\"" + field + "\" value=\"([^\"]*)\"");
+                if (value.Success)
+                    form += "&" + field + "=" + Uri.EscapeDataString(value.Groups[1].Value);
+            }
+            return form;
+        }
+
+        [Fact]
+        public void AReportWithoutRowsShowsTheNoticeAndItsColumnsAgainOnAPostbackWithRows()
+        {
+            CookieContainer cookies = new CookieContainer();
+            string page = Site.Get("ShowReport.aspx?RT=3", cookies);
             Assert.Contains("<td align=\"left\">" + Site.NoData + "</td>", page);
             Assert.DoesNotContain("Machine name", page);
+
+            AddRows();
+            string again = Site.Get("ShowReport.aspx?RT=3", cookies, PostBack(page));
+            Assert.Contains("<th scope=\"col\">Machine name</th>", again);
+            Assert.Contains(Cells("PC-A", "2"), again);
+            Assert.DoesNotContain(Site.NoData, again);
         }
 
         [Fact]
@@ -98,14 +118,7 @@ namespace AEWebReports.Tests
             Assert.Contains(">Publisher10<", first);
             Assert.DoesNotContain(">Publisher11<", first);
 
-            string form = "__EVENTTARGET=" + Uri.EscapeDataString("ctl00$ContentPlaceHolder1$ReportControl$GridViewWithPager") +
-                "&__EVENTARGUMENT=" + Uri.EscapeDataString("Page$2");
-            foreach (string field in new[] { "__VIEWSTATE", "__EVENTVALIDATION" })
-            {
-                Match value = Regex.Match(first, "id=\"" + field + "\" value=\"([^\"]*)\"");
-                if (value.Success)
-                    form += "&" + field + "=" + Uri.EscapeDataString(value.Groups[1].Value);
-            }
+            string form = PostBack(first, "ctl00$ContentPlaceHolder1$ReportControl$GridViewWithPager", "Page$2");
             string second = Site.Get("ShowReport.aspx?RT=6", cookies, form);
             Assert.Contains(">Publisher11<", second);
             Assert.Contains(">Publisher12<", second);
@@ -155,6 +168,21 @@ namespace AEWebReports.Tests
             Assert.Contains("Server Name:,CORE-1", export);
             Assert.Contains("Time Stamp,File Name,Hash,Computer Name,User,", export);
             Assert.Contains(",tool.exe,FH1,PC-B,user2,", export);
+        }
+
+        [Fact]
+        public void ExportThatCannotBeBuiltFromTheShownReportGivesNoFile()
+        {
+            // The report shown last in the session is another one than the export asks for.
+            AddRows();
+            CookieContainer cookies = new CookieContainer();
+            Site.Get("ShowReport.aspx?RT=3", cookies);
+            foreach (string fileType in new[] { ".html", ".xml", ".csv" })
+                using (HttpWebResponse response = Site.Request("Export.aspx?RT=2&FT=" + fileType + "&FN=MostVoilatedPrograms", cookies))
+                {
+                    Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
+                    Assert.Null(response.Headers["Content-Disposition"]);
+                }
         }
 
         [Fact]

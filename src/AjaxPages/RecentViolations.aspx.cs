@@ -54,7 +54,7 @@ namespace AEWebReports.AjaxPages
                     // An empty list shows the empty-range notice instead of the table.
                     if (recentViolations.Count > 0)
                     {
-                        renderingData += "<table width=\"100%\" class=\"widget-content-headings\"><tr><th>&nbsp;</th><th class=\"widget-GridView-BottomPadding\" align=\"left\">Violation</th><th class=\"widget-GridView-CellPadding\" align=\"right\">Time</th></tr><tr>";
+                        renderingData += "<table width=\"100%\" class=\"widget-content-headings\"><tr><th>&nbsp;</th><th class=\"widget-GridView-BottomPadding\" align=\"left\">Violation</th><th class=\"widget-GridView-CellPadding\" align=\"right\">Time</th></tr>";
 
                         foreach (var voilation in recentViolations)
                         {
