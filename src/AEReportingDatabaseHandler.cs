@@ -303,7 +303,7 @@ namespace AEWebReports
                     FromDate = CurrentDate.Subtract(new TimeSpan(1, 0, 0, 0));
                     break;
                 case 0:
-                    FromDate = new DateTime(1971, 1, 1);
+                    FromDate = Constants.MinSQLDate;
                     break;
                 case 1:
                     FromDate = CurrentDate.Subtract(new TimeSpan(6, 0, 0, 0));

@@ -43,7 +43,7 @@ namespace AEWebReports.AjaxPages
                 AEReportingDatabaseHandler dbhandler = new AEReportingDatabaseHandler(System.Configuration.ConfigurationManager.ConnectionStrings["connectionstring"].ConnectionString);
                 // A start this early covers all stored history; which entries appear is left to
                 // the handler.
-                DateTime startDateTime = new DateTime(1971, 1, 1);
+                DateTime startDateTime = Constants.MinSQLDate;
                 DateTime endDateTime = DateTime.Now;                
                
                 List<RVRecord> recentViolations = dbhandler.GetRecentViolations(startDateTime,endDateTime);

@@ -47,7 +47,7 @@ namespace AEWebReports.AjaxPages
 
                 // A month count saved in the widget settings cookie sets the start of the range;
                 // without it the range covers the last 29 days.
-                if (CookieParser.GetWidgetSettings(Request, "Top Violated Machines Settings", out months))
+                if (CookieParser.GetWidgetSettings(Request, Constants.TopViolatedMachinesSettings, out months))
                 {
                     startDateTime = dbhandler.GetFromDate(months);
                 }
