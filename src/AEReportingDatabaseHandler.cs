@@ -642,7 +642,7 @@ namespace AEWebReports
         /// </summary>
         public List<string> GetServerName()
         {
-            List<string> lstServerID = new List<string>();
+            List<string> lstServerNames = new List<string>();
 
             try
             {
@@ -656,7 +656,7 @@ namespace AEWebReports
                         {
                             if (dr.Read())
                             {
-                                lstServerID.Add((string)dr["ServerName"]);
+                                lstServerNames.Add((string)dr["ServerName"]);
                             }
                         }
                     }
@@ -666,7 +666,7 @@ namespace AEWebReports
             {
                 Trace.Write("In ReportingDatabaseHandler::GetServerID(): Got Exception : " + e);
             }
-            return lstServerID;
+            return lstServerNames;
         }
 
         /// <summary>

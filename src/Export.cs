@@ -80,7 +80,7 @@ namespace AEWebReports
                 var title = _ReportParameters.Name;
 
                 string reportFooter = "";
-                string serverName = "http://updates.example/req/Redirector.aspx?id=500&amp;q=";
+                string redirectorUrl = "http://updates.example/req/Redirector.aspx?id=500&amp;q=";
                 string reportHeader = String.Format(
                     Constants.aeReportHeader,
                     format,
@@ -101,7 +101,7 @@ namespace AEWebReports
                 {
                     reportColumnHeader = String.Format(
                         Constants.aeCCLFileReportHeader,
-                        "Time Stamp", "File Name", "Hash", serverName, "Computer Name", "User", "Server Name:");
+                        "Time Stamp", "File Name", "Hash", redirectorUrl, "Computer Name", "User", "Server Name:");
 
                     if (reportData == null || reportData.Rows == null || reportData.Rows.Count == 0)
                     {
@@ -129,7 +129,7 @@ namespace AEWebReports
                     reportColumnHeader = String.Format(
                         Constants.aeLocalControlListReportHeader,
                         "User Name", "Time Stamp", "Workstation", "File Name",
-                        "AE Action", "Path", "Hash", "Server Name:", serverName);
+                        "AE Action", "Path", "Hash", "Server Name:", redirectorUrl);
                     if (reportData == null || reportData.Rows == null || reportData.Rows.Count == 0)
                     {
                         reportColumnHeader += "<EmptyReportMsg>There is no data available for selected date range.</EmptyReportMsg>";
@@ -158,7 +158,7 @@ namespace AEWebReports
                 {
                     reportColumnHeader = String.Format(
                         Constants.aeTEMReportHeader,
-                            "Time Stamp", "File Name", "SHA1 Hash", "Workstation", "Server Name:", serverName);
+                            "Time Stamp", "File Name", "SHA1 Hash", "Workstation", "Server Name:", redirectorUrl);
                     if (reportData == null || reportData.Rows == null || reportData.Rows.Count == 0)
                     {
                         reportColumnHeader += "<EmptyReportMsg>There is no data available for selected date range.</EmptyReportMsg>";
@@ -236,10 +236,10 @@ namespace AEWebReports
 
                 xmlWriter.WriteRaw(reportColumnHeader);
 
-                string ServerNameCol = String.Format(
+                string serverNameNode = String.Format(
                     Constants.serverName,
                      SecurityElement.Escape(serverNameStr));
-                xmlWriter.WriteRaw(ServerNameCol);
+                xmlWriter.WriteRaw(serverNameNode);
                 if (_ReportParameters.Name.Equals(Constants.MostBlockedProgramsReport, StringComparison.InvariantCultureIgnoreCase) ||
                                             _ReportParameters.Name.Equals(Constants.MostViolatedMachinesReport, StringComparison.InvariantCultureIgnoreCase))
                 {
@@ -429,14 +429,14 @@ namespace AEWebReports
         }
 
         // Get the .xml data and genereate the source for the .txt can be written to a .txt file
-        private string GetReportAsText(string XmlReportInputPath, bool bFiles)
+        private string GetReportAsText(string xmlReportData, bool bFiles)
         {
             string stringReport = "";
             try
             {
                 StringBuilder stringReportData = new StringBuilder();
                 string delimiter = ";";
-                XDocument docInput = XDocument.Parse(XmlReportInputPath);
+                XDocument docInput = XDocument.Parse(xmlReportData);
                 XElement root = docInput.Root;
                 // Get the Report Title
                 stringReportData.Append(root.ElementValue<String>("reportTitle"));
