@@ -464,48 +464,48 @@ namespace AEWebReports
                 // get the report data
                 string reportXmlKey = "";
                 string reportHeaderKey = "";
-                string chidlReportKey = "";
+                string childReportKey = "";
                 if (_ReportParameters.Name == Constants.AddToLCLReport)
                 {
                     reportXmlKey = "LocalControlListReportInfo";
                     reportHeaderKey = "LCLReportInfo";
-                    chidlReportKey = "addToLocalControlList";
+                    childReportKey = "addToLocalControlList";
                 }
                 else if (_ReportParameters.Name == Constants.AddToCCLFilesReport)
                 {
                     reportXmlKey = "CentralControlListFileReportInfo";
                     reportHeaderKey = "CCLFileReportInfo";
-                    chidlReportKey = "addToCCLFiles";
+                    childReportKey = "addToCCLFiles";
                 }
                 else if (_ReportParameters.Name == Constants.AddToCCLPubReport)
                 {
                     reportXmlKey = "CentralControlListPublisherReportInfo";
                     reportHeaderKey = "CCLPublisherReportInfo";
-                    chidlReportKey = "addToCCLPublisher";
+                    childReportKey = "addToCCLPublisher";
                 }
                 else if (_ReportParameters.Name == Constants.ActivityReport)
                 {
                     reportXmlKey = "WksReportInfo";
                     reportHeaderKey = "WksReportHeaderInfo";
-                    chidlReportKey = "activityReport";
+                    childReportKey = "activityReport";
                 }
                 else if (_ReportParameters.Name == Constants.TemporaryExecutionModeReport)
                 {
                     reportXmlKey = "TEMReportInfo";
                     reportHeaderKey = "ReportHeaderInfo";
-                    chidlReportKey = "tempExecutionMode";
+                    childReportKey = "tempExecutionMode";
                 }
                 else if (_ReportParameters.Name == Constants.MostBlockedProgramsReport)
                 {
                     reportXmlKey = "MVPReportInfo";
                     reportHeaderKey = "ReportHeaderInfo";
-                    chidlReportKey = "mostVoilatedPrograms";
+                    childReportKey = "mostVoilatedPrograms";
                 }
                 else if (_ReportParameters.Name == Constants.MostViolatedMachinesReport)
                 {
                     reportXmlKey = "MVMReportInfo";
                     reportHeaderKey = "ReportHeaderInfo";
-                    chidlReportKey = "mostBlockedMachines";
+                    childReportKey = "mostBlockedMachines";
                 }
                 foreach (var reportNode in root.Descendants(reportXmlKey))
                 {
@@ -550,7 +550,7 @@ namespace AEWebReports
                         {
                             reportXmlKey = "CentralControlListPublisherReportInfo";
                             reportHeaderKey = "CCLPublisherReportInfo";
-                            chidlReportKey = "addToCCLPublisher";
+                            childReportKey = "addToCCLPublisher";
                         }
                     }
                     if (_ReportParameters.Name != Constants.ActivityReport &&
@@ -611,7 +611,7 @@ namespace AEWebReports
                         reportData = logDetails.Element("Report");
                     }
 
-                    foreach (var reportInfo in reportData.Descendants(chidlReportKey))
+                    foreach (var reportInfo in reportData.Descendants(childReportKey))
                     {
                         foreach (var dataElement in reportInfo.Elements())
                         {
@@ -632,7 +632,7 @@ namespace AEWebReports
             return stringReport;
         }
 
-        private void GetCommonReportHeadr(XmlNode rootNode, ref StringBuilder builder, string delimiter)
+        private void GetCommonReportHeader(XmlNode rootNode, ref StringBuilder builder, string delimiter)
         {
             builder.Append(rootNode.SelectSingleNode("reportTitle").InnerText);
             builder.Append("\r\n\r\n");

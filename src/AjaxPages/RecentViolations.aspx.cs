@@ -56,13 +56,13 @@ namespace AEWebReports.AjaxPages
                     {
                         renderingData += "<table width=\"100%\" class=\"widget-content-headings\"><tr><th>&nbsp;</th><th class=\"widget-GridView-BottomPadding\" align=\"left\">Violation</th><th class=\"widget-GridView-CellPadding\" align=\"right\">Time</th></tr>";
 
-                        foreach (var voilation in recentViolations)
+                        foreach (var violation in recentViolations)
                         {
                             // Every value, including the image file name picked by the handler, is
                             // HTML-encoded before it goes into markup or an attribute.
                             renderingData +=String.Format("<tr><td><img src=\"images/{0}\" alt=\"image\" /></td><td align=\"left\" width=\"280px\" title=\"{1} at {2}\"><span class=\"description\" style=\"vertical-align:middle;\">" +
                                 "<span style=\"font-weight:bold;vertical-align:middle;\">{1}</span><span style=\"vertical-align:middle;\"> at {2}</span>&#160;</span></td><td><span class=\"widget-time\">{3}</span></td></tr>",
-                                HttpUtility.HtmlEncode(dbhandler.GetImageToShow(voilation.FileName)), HttpUtility.HtmlEncode(voilation.FileName), HttpUtility.HtmlEncode(voilation.WorkStationName), HttpUtility.HtmlEncode(voilation.LastViolationTime));
+                                HttpUtility.HtmlEncode(dbhandler.GetImageToShow(violation.FileName)), HttpUtility.HtmlEncode(violation.FileName), HttpUtility.HtmlEncode(violation.WorkStationName), HttpUtility.HtmlEncode(violation.LastViolationTime));
                         }
                         renderingData += "</table>";
 
