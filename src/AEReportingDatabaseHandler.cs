@@ -612,12 +612,11 @@ namespace AEWebReports
                     {
                         ProgNameToMVPRecord[mvpRecord.FileName].ViolationsCount++;
 
-                        DateTime Datemvp1 = Convert.ToDateTime(mvpRecord.LastViolation, CultureInfo.InvariantCulture);
                         // Both times pass through a second-precision text form before they are
                         // compared, so fractional seconds are ignored. When two times match to the
                         // second, the earlier-stored one is kept.
-                        date1 = Datemvp1.ToString("HH:mm:ss MM/dd/yy", CultureInfo.InvariantCulture);
-                        date2 = Convert.ToDateTime(ProgNameToMVPRecord[mvpRecord.FileName].LastViolation, CultureInfo.InvariantCulture).ToString("HH:mm:ss MM/dd/yy", CultureInfo.InvariantCulture);
+                        date1 = mvpRecord.LastViolation.ToString("HH:mm:ss MM/dd/yy", CultureInfo.InvariantCulture);
+                        date2 = ProgNameToMVPRecord[mvpRecord.FileName].LastViolation.ToString("HH:mm:ss MM/dd/yy", CultureInfo.InvariantCulture);
 
                         DateOrg1 = DateTime.ParseExact(date1, "HH:mm:ss MM/dd/yy", CultureInfo.InvariantCulture);
                         DateOrg2 = DateTime.ParseExact(date2, "HH:mm:ss MM/dd/yy", CultureInfo.InvariantCulture);

@@ -367,8 +367,7 @@ namespace AEWebReports
         // Get the .xslt file for a report from its report type
         public string GetReportXsltFilePathFromReportType()
         {
-            string reportXsltName = "";
-            reportXsltName =  "AeReportFormat.xslt";
+            string reportXsltName = "AeReportFormat.xslt";
 
             return HttpContext.Current.Server.MapPath("xslt/" + reportXsltName);
         }
@@ -523,9 +522,8 @@ namespace AEWebReports
                     var serverNameCol = reportInfoHeader.Element("SERVERNAMECOL");
                     var serverNameNode = reportNode.Element("SERVERNAME");
 
-                    XElement reportTotalViolationsNode = null;
                     // Get Total violations node for Most Violated Reports
-                    reportTotalViolationsNode = reportNode.Element("TotalViolations");
+                    XElement reportTotalViolationsNode = reportNode.Element("TotalViolations");
                     if (serverNameNode == null)
                     {
                         if (_ReportParameters.Name == Constants.AddToLCLReport ||

@@ -48,7 +48,7 @@ namespace AEWebReports
                         // Dates must match exactly, e.g. "03/15/2014 08:05:09"; a 12-hour or
                         // culture-specific form fails and gives DateTime.MinValue.
                         if (typeof(T) == typeof(DateTime))
-                            return (T)(object)DateTime.ParseExact(Convert.ToString(result.Value), "MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+                            return (T)(object)DateTime.ParseExact(result.Value, "MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
 
                         if (typeof(T) == typeof(String))
                             return (T)(object)result.Value;
@@ -89,7 +89,7 @@ namespace AEWebReports
 
                         // Needs the exact "MM/dd/yyyy HH:mm:ss" form with a 24-hour clock.
                         if (typeof(T) == typeof(DateTime))
-                            return (T)(object)DateTime.ParseExact(Convert.ToString(result.Value), "MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+                            return (T)(object)DateTime.ParseExact(result.Value, "MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
 
                         if (typeof(T) == typeof(String))
                             return (T)(object)result.Value;
