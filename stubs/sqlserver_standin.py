@@ -8,7 +8,7 @@ schema use is turned into SQLite's; every result is SQLite's, computed from the 
 Column types are the schema's (tinyint, int, datetime, nvarchar); a computed column takes
 int for a whole number and datetime for a value in the form this server stores times in.
 
-    python3 stubs/sqlserver_standin.py --port 14330 --db FILE --schema database/AEReporting.sql
+    python3 stubs/sqlserver_standin.py --port 14330 --db FILE --schema src/App_Data/AEReporting.sql
 """
 import argparse
 import datetime
