@@ -358,8 +358,8 @@ namespace AEWebReports
             else if (fileType == ExportedFileType.Text && !string.IsNullOrEmpty(xmlReportData))
             {
                 string xmlReportText = GetReportAsText(xmlReportData, true);
-                string cstrReport = xmlReportText.Replace(';', '\t');
-                return cstrReport;
+                string textReport = xmlReportText.Replace(';', '\t');
+                return textReport;
             }
             return xmlReportData;
         }

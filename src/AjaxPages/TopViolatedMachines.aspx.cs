@@ -43,13 +43,13 @@ namespace AEWebReports.AjaxPages
 
                 AEReportingDatabaseHandler dbhandler = new AEReportingDatabaseHandler(ConfigurationManager.ConnectionStrings["connectionstring"].ConnectionString);
                 DateTime startDateTime, endDateTime;
-                int months;
+                int rangeCode;
 
-                // A month count saved in the widget settings cookie sets the start of the range;
+                // A range code saved in the widget settings cookie sets the start of the range;
                 // without it the range covers the last 29 days.
-                if (CookieParser.GetWidgetSettings(Request, Constants.TopViolatedMachinesSettings, out months))
+                if (CookieParser.GetWidgetSettings(Request, Constants.TopViolatedMachinesSettings, out rangeCode))
                 {
-                    startDateTime = dbhandler.GetFromDate(months);
+                    startDateTime = dbhandler.GetFromDate(rangeCode);
                 }
                 else
                 {
